@@ -207,6 +207,11 @@ public class CarController : MonoBehaviour
 
         if (!General.soundsOff)
         {
+            // Started again here when sounds come back on, as the reverse beep is.
+            if (!engineSound.isPlaying)
+            {
+                engineSound.Play();
+            }
             if (General.Instance.Accelerate)
             {
                 // Pitch rises by 0.1 for each km/h from a 0.25 base; for example, 36 km/h gives a
@@ -222,7 +227,7 @@ public class CarController : MonoBehaviour
 
         else
         {
-            // Stop is called every frame while sounds are off, but nothing here starts the engine
+            // Stop is called every frame while sounds are off; the branch above starts the engine
             // sound again once they are back on.
             engineSound.Stop();
         }

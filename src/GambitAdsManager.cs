@@ -285,6 +285,19 @@ public class GambitAdsManager : MonoBehaviour {
 
     public void DestroyLargeBanner()
     {
+        if (PlayerPrefs.GetInt("remove_ads") == 0)
+        {
+            try
+            {
+                if (CheckInitialization())
+                {
+                    largeBannerView.Destroy();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
     }
 
     private void RequestInterstitial()

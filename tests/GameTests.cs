@@ -37,4 +37,32 @@ public class GameTests
         Assert.Equal(new[] { 3 }, Enumerable.Range(0, 30).Where(i => game.levelManager.levels[i].activeSelf));
         Assert.Contains("Analytics: level_start level_index=3", log.ToString());
     }
+
+    [Fact]
+    public void PauseFreezesTheGameAndResumeBringsTheEngineSoundBack()
+    {
+        Game game = Start();
+        Do(game, "PauseGameButton");
+        Assert.True(game.general.pausePanel.activeSelf);
+        Assert.False(game.general.mainControls.activeSelf);
+        Assert.Equal(0, Time.timeScale);
+        Assert.False(game.car.engineSound.isPlaying);
+        Assert.EndsWith("BottomLeft shown", Lines("medium rectangle").Last());
+        Do(game, "ResumeGameButton");
+        Assert.False(game.general.pausePanel.activeSelf);
+        Assert.True(game.general.mainControls.activeSelf);
+        Assert.Equal(1, Time.timeScale);
+        Assert.True(game.car.engineSound.isPlaying);
+        Assert.EndsWith("BottomLeft hidden", Lines("medium rectangle").Last());
+    }
+
+    [Fact]
+    public void DestroyLargeBannerRemovesIt()
+    {
+        Game game = Start();
+        Do(game, "DestroyLargeBanner", "PauseGameButton");
+        Assert.EndsWith("BottomLeft destroyed", Lines("medium rectangle").Last());
+    }
+
+    string[] Lines(string containing) => log.ToString().Split('\n').Where(l => l.Contains(containing)).Select(l => l.TrimEnd()).ToArray();
 }
