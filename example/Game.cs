@@ -237,7 +237,7 @@ public class Game
     /// around the wheel's centre in steps of at most 30 degrees, clockwise for a turn to the right.</summary>
     void DragWheel(float degrees)
     {
-        if (!general.steeringWheel.enabled || !general.steeringWheel.gameObject.activeInHierarchy)
+        if (!WheelShown())
         {
             return;
         }
@@ -260,7 +260,9 @@ public class Game
         position = (Vector2)wheel.transform.position + new Vector2(Mathf.Cos(pointerAngle * Mathf.Deg2Rad), Mathf.Sin(pointerAngle * Mathf.Deg2Rad)) * 100
     };
 
-    WheelCollider[] Wheels() => new[] { car.frontWheel, car.frontWheel2, car.rearWheel, car.rearWheel2 };
+    bool WheelShown() => general.steeringWheel.enabled && general.steeringWheel.gameObject.activeInHierarchy;
+
+    public WheelCollider[] Wheels() => new[] { car.frontWheel, car.frontWheel2, car.rearWheel, car.rearWheel2 };
 
     /// <summary>What the screen would show.</summary>
     public string Screen()
@@ -268,7 +270,7 @@ public class Game
         GameObject[] shown = { general.mainControls, general.tutorialPanel, general.pausePanel, general.quitgamePanel, general.crashedImage,
             general.gameoverPanel, general.successImage, general.completePanel, general.leftButton, general.rightButton,
             general.steeringControllsButton, general.tiltControlsButton, general.buttonControlsButton, general.steeringWheel.gameObject };
-        string screen = "shown: " + string.Join(" ", shown.Where(o => o.activeInHierarchy && (o != general.steeringWheel.gameObject || general.steeringWheel.enabled)).Select(o => o.name))
+        string screen = "shown: " + string.Join(" ", shown.Where(o => o == general.steeringWheel.gameObject ? WheelShown() : o.activeInHierarchy).Select(o => o.name))
             + $" | level {Array.FindIndex(levelManager.levels, l => l.activeSelf)} | time scale {Time.timeScale}\n";
         screen += "wheels: " + string.Join(" | ", Wheels().Select(w => $"{w.name} motor {w.motorTorque} brake {w.brakeTorque} steer {w.steerAngle:F1}")) + "\n";
         string playing = string.Join(" ", new[] { car.engineSound, car.crashSound, car.reverseBeep }.Where(s => s.isPlaying).Select(s => s.name));

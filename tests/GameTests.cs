@@ -86,11 +86,11 @@ public class GameTests
     {
         Game game = Start();
         Do(game, "ToogleAccelerate down", "speed 10");
-        Assert.All(Wheels(game), w => Assert.Equal(1200, w.motorTorque));
+        Assert.All(game.Wheels(), w => Assert.Equal(1200, w.motorTorque));
         Assert.Equal(10 * 3.6 / 10 + .25, game.car.engineSound.pitch, 3);
         Do(game, "ToogleAccelerate up");
-        Assert.All(Wheels(game), w => Assert.Equal(0, w.motorTorque));
-        Assert.Equal(new float[] { 0, 0, 300, 300 }, Wheels(game).Select(w => w.brakeTorque));
+        Assert.All(game.Wheels(), w => Assert.Equal(0, w.motorTorque));
+        Assert.Equal(new float[] { 0, 0, 300, 300 }, game.Wheels().Select(w => w.brakeTorque));
         Assert.Equal(0.2, game.car.engineSound.pitch, 3);
     }
 
@@ -99,7 +99,7 @@ public class GameTests
     {
         Game game = Start();
         Do(game, "ToogleBrake down");
-        Assert.All(Wheels(game), w => Assert.Equal(5000, w.brakeTorque));
+        Assert.All(game.Wheels(), w => Assert.Equal(5000, w.brakeTorque));
         Assert.True(game.car.brakeLight01.enabled && game.car.brakeLight02.enabled);
         Do(game, "ToogleBrake up");
         Assert.False(game.car.brakeLight01.enabled || game.car.brakeLight02.enabled);
@@ -110,13 +110,13 @@ public class GameTests
     {
         Game game = Start();
         Do(game, "ReverseButton", "ToogleAccelerate down", "5");
-        Assert.All(Wheels(game), w => Assert.Equal(-1200, w.motorTorque));
+        Assert.All(game.Wheels(), w => Assert.Equal(-1200, w.motorTorque));
         Assert.Equal(new Vector3(-30, -54, 0), game.general.gearLever.transform.localPosition);
         Assert.True(game.car.revereLight01.enabled && game.car.reverseLight02.enabled);
         Assert.True(game.car.reverseBeep.isPlaying);
         Assert.True(game.cameraControl.transform.position.z > game.car.transform.position.z);
         Do(game, "ReverseButton", "5");
-        Assert.All(Wheels(game), w => Assert.Equal(1200, w.motorTorque));
+        Assert.All(game.Wheels(), w => Assert.Equal(1200, w.motorTorque));
         Assert.Equal(new Vector3(-30, 54, 0), game.general.gearLever.transform.localPosition);
         Assert.False(game.car.revereLight01.enabled || game.car.reverseBeep.isPlaying);
         Assert.True(game.cameraControl.transform.position.z < game.car.transform.position.z);
@@ -367,8 +367,6 @@ public class GameTests
         Do(game, "40", "wheel 270");
         Assert.Equal(0, SteeringWheel.wheelAngle);
     }
-
-    static WheelCollider[] Wheels(Game game) => new[] { game.car.frontWheel, game.car.frontWheel2, game.car.rearWheel, game.car.rearWheel2 };
 
     string[] Lines(string containing) => log.ToString().Split('\n').Where(l => l.Contains(containing)).Select(l => l.TrimEnd()).ToArray();
 }
