@@ -453,13 +453,19 @@ public class GambitAdsManager : MonoBehaviour {
             {
                 // AdmobUnity reverses the order of UnityAdmob: the interstitial first, falling
                 // back to the Unity video.
-                if (interstitial.IsLoaded())
+                try
                 {
-                    ShowInterstitial();
+                    if (interstitial.IsLoaded())
+                    {
+                        ShowInterstitial();
+                    }
+                    else
+                    {
+                        ShowUnityVideo();
+                    }
                 }
-                else
+                catch (Exception)
                 {
-                    ShowUnityVideo();
                 }
             }
         }

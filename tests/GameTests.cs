@@ -294,8 +294,11 @@ public class GameTests
         Game game = new Game();
         PlayerPrefs.SetInt("remove_ads", 1);
         PlayerPrefs.SetInt("Tutorial", 1);
-        Do(game, "1", "PauseGameButton", "ResumeGameButton", "ShowInterstitial");
+        General.adsSwitch = false;
+        Do(game, "1", "PauseGameButton", "ResumeGameButton", "ShowInterstitial", "crash", "90");
         Assert.DoesNotContain("shown", log.ToString());
+        Assert.Equal(0, Time.timeScale);
+        Assert.Equal(1, game.gameManager.adsCounter);
     }
 
     [Fact]
