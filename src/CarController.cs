@@ -132,7 +132,7 @@ public class CarController : MonoBehaviour
         else
         {
             // With neither brake nor accelerate held, only the rear wheels get a light 300 brake
-            // to slow coasting. The front brake torque keeps whatever it last held.
+            // to slow coasting.
             if (General.Instance.Accelerate)
             {
                 frontWheel.brakeTorque = 0;
@@ -143,6 +143,8 @@ public class CarController : MonoBehaviour
             }
             else
             {
+                frontWheel.brakeTorque = 0;
+                frontWheel2.brakeTorque = 0;
                 rearWheel.brakeTorque = 300;
                 rearWheel2.brakeTorque =300;
             }

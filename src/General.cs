@@ -441,8 +441,11 @@ public class General : MonoBehaviour
     }
     public void QuitGameNo()
     {
-        Time.timeScale = 1;
-        mainControls.SetActive(true);
+        if (!pausePanel.activeSelf)
+        {
+            Time.timeScale = 1;
+            mainControls.SetActive(!tutorialPanel.activeSelf);
+        }
         quitgamePanel.SetActive(false);
         ShowSmallBanner();
     }
